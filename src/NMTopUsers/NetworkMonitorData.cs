@@ -11,7 +11,7 @@ using NetworkAddresses;
 using TopUserExceptions;
 using NMCaptureData;
 
-using NMTopUsers.TopUserCharts;
+using TopUserCharts;
 
 namespace NMTopUsers
 {
