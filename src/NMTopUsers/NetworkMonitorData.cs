@@ -396,17 +396,8 @@ namespace NMTopUsers
                 UInt32 totalOctets = totalSentBytes + totalRecvBytes;
                 UInt32 totalPackets = totalSentFrames + totalRecvFrames;
 
-                // Depending on radio button, display difference
-                if ((int)mode == (int)TopUsers.OperationMode.Cumulative)
+                // In both modes, calculate the percentages for displayed rows.
                 {
-                    // In cumulative mode, the percentage columns keep whatever values GetRow put
-                    // in them.
-                    object[] summaryRow = { "*Summary", "Summary", totalOctets, 100.000, totalPackets, totalSentBytes, 100.000, totalSentFrames, throughputSentBps, totalRecvBytes, 100.000, totalRecvFrames, throughputRecvBps, elapsedTime, 0u };
-                    grid.Rows.Add(summaryRow);
-                }
-                else
-                {
-                    // Calculate the percentages for displayed rows.
                     double modPer;
                     Int32 i;
                     for (i = 0; i < grid.Rows.Count; i++)
@@ -1086,10 +1077,9 @@ namespace NMTopUsers
                         ethToAddr = new MachineAddress(parsedFrame, this.addrWifiAPToClientDestID);
                         if (ethFromAddr.IsValid() && ethToAddr.IsValid())
                         {
-                            // Wireless frames are recorded with the two addresses swapped relative
-                            // to the Ethernet case, so the AP-side address goes in as the From
-                            // address and the other as the To address.
-                            this.AddOrCreate(ethToAddr, ethFromAddr, frameLength, frameTimeStamp);
+                            // Wireless frames are recorded as Ethernet ones: the source address goes
+                            // in as the From address and the destination as the To address.
+                            this.AddOrCreate(ethFromAddr, ethToAddr, frameLength, frameTimeStamp);
                         }
                         else // assume a Wireless Client
                         {
@@ -1097,9 +1087,9 @@ namespace NMTopUsers
                             ethToAddr = new MachineAddress(parsedFrame, this.addrWifiClientToAPDestID);
                             if (ethFromAddr.IsValid() && ethToAddr.IsValid())
                             {
-                                // The client-to-AP case also swaps the addresses, matching the
+                                // The client-to-AP case keeps the same order, matching the
                                 // AP-to-client branch above.
-                                this.AddOrCreate(ethToAddr, ethFromAddr, frameLength, frameTimeStamp);
+                                this.AddOrCreate(ethFromAddr, ethToAddr, frameLength, frameTimeStamp);
                             }
                         }
                     }
