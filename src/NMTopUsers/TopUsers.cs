@@ -73,7 +73,7 @@ namespace NMTopUsers
             }
             catch (ParsingException ex)
             {
-                ShowError(ex.Message);
+                ShowError(NetworkMonitorData.ErrorsExist ? ex.Message + "\n" + NetworkMonitorData.GetErrors : ex.Message);
             }
         }
 
