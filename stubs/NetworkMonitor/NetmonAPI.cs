@@ -186,13 +186,18 @@ namespace Microsoft.NetworkMonitor
             List<RawFrame> frames = new List<RawFrame>();
             for (long offset = 24; offset < bytes.Length; )
             {
-                if (offset + 16 > bytes.Length || offset + 16 + ReadUInt32(bytes, (int)offset + 8, swapped) > bytes.Length)
+                if (offset + 16 > bytes.Length)
+                {
+                    return ErrorInvalidData;
+                }
+                uint length = ReadUInt32(bytes, (int)offset + 8, swapped);
+                if (offset + 16 + length > bytes.Length)
                 {
                     return ErrorInvalidData;
                 }
                 UInt64 seconds = ReadUInt32(bytes, (int)offset, swapped);
                 UInt64 fraction = ReadUInt32(bytes, (int)offset + 4, swapped);
-                byte[] data = new byte[ReadUInt32(bytes, (int)offset + 8, swapped)];
+                byte[] data = new byte[length];
                 Array.Copy(bytes, offset + 16, data, 0, data.Length);
                 frames.Add(new RawFrame
                 {
