@@ -24,7 +24,7 @@ namespace NMCaptureData
         /// <summary>
         /// Bits per second over an elapsed time in 100 ns ticks; 0 when no time elapsed.
         /// </summary>
-        public static double Throughput(UInt32 bytes, UInt64 elapsed)
+        public static double Throughput(UInt64 bytes, UInt64 elapsed)
         {
             if (elapsed == 0)
             {

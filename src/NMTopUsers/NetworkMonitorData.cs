@@ -25,8 +25,8 @@ namespace NMTopUsers
         /// </summary>
         private static Microsoft.NetworkMonitor.ParserCallbackDelegate errorCallBack = new Microsoft.NetworkMonitor.ParserCallbackDelegate(ParserCallback);
         /// <summary>
-        /// The error state is static, so it is shared by every instance and persists across loads
-        /// until a later callback changes it.
+        /// The error state is static, so it is shared by every instance; each new instance starts
+        /// it again.
         /// </summary>
         private static bool errors = false;
         private static string errorList;
@@ -45,7 +45,7 @@ namespace NMTopUsers
         private UInt32 addrIPv4Count = 0;
         private UInt32 addrIPv6Count = 0;
         private UInt32 ethernetCount = 0;
-        private UInt32 totalBytes = 0;
+        private UInt64 totalBytes = 0;
         private UInt32 totalFrames = 0;
         // Must keep track of Field IDs because it's how the NM API can refer to each data item and get it's
         // value from a frame.
@@ -81,6 +81,7 @@ namespace NMTopUsers
         {
             this.combinedFilter = filter;
             this.mode = mode;  // Store the geueral operation mode 
+            errors = false;
 
             uint hr = NetmonAPI.NmLoadNplParser(null,
                 NmNplParserLoadingOption.NmAppendRegisteredNplSets,
@@ -155,6 +156,11 @@ namespace NMTopUsers
         {
             get 
             {
+                // Until a frame is counted the start time is still at its largest value.
+                if (startingFrameTime > endingFrameTime)
+                {
+                    return "Frame times: none";
+                }
                 DateTime startTime = FrameTimeToDateTimeConverter(startingFrameTime);
                 DateTime endTime = FrameTimeToDateTimeConverter(endingFrameTime);
                 string s = String.Format("Frame times: {0} to {1}",
@@ -181,8 +187,7 @@ namespace NMTopUsers
         /// <returns>.Net DateTime structure for the specified timestamp.</returns>
         private DateTime FrameTimeToDateTimeConverter(UInt64 frameTimestamp)
         {
-            // Frame timestamps are FILETIME values in 100-nanosecond ticks; a value larger than
-            // long.MaxValue turns negative when cast and makes the conversion throw.
+            // Frame timestamps are FILETIME values in 100-nanosecond ticks.
             DateTime dt = DateTime.FromFileTimeUtc((long)frameTimestamp);
             return dt;
         }
@@ -369,8 +374,8 @@ namespace NMTopUsers
                             (addrPair.IsEthernetAddress() && showEthernet))
                         {
                             // Set start and end capture times for grid at bottom of interface
-                            if (startFrameTime == UInt64.MaxValue) { startFrameTime = machine.SentStartTime; }
-                            if (endFrameTime < machine.ReceiveEndTime) { endFrameTime = machine.ReceiveEndTime; }
+                            if (startFrameTime == UInt64.MaxValue) { startFrameTime = addrPair.SentStartTime; }
+                            if (endFrameTime < addrPair.ReceiveEndTime) { endFrameTime = addrPair.ReceiveEndTime; }
 
                             // Tally the interface totals
                             totalRecvBytes += addrPair.RecvBytes;
@@ -552,13 +557,11 @@ namespace NMTopUsers
         /// <param name="type">Message type</param>
         private static void ParserCallback(IntPtr callerContext, UInt32 statusCode, string description, NmCallbackMsgType type)
         {
-            // Every message is appended to the list, but the error flag reflects only the most
-            // recent message, so a later non-error message clears an earlier error.
+            // Every message is appended to the list; an error sets the flag and a later message
+            // leaves it set.
             errorList += description + "\n";
             if (type == NmCallbackMsgType.Error)
                 errors = true;
-            else
-                errors = false;
             return;
         } //ParserCallback
 
@@ -1049,8 +1052,7 @@ namespace NMTopUsers
                     }
 
                     this.totalFrames++;
-                    // Frame lengths are summed into a UInt32, which wraps silently past about 4 GB
-                    // of captured data.
+                    // Frame lengths are summed into a UInt64, so large captures do not wrap.
                     this.totalBytes += frameLength;
 
                     UInt64 frameTimeStamp;

@@ -84,15 +84,7 @@ namespace NMTopUsers
                 return;
             }
             data.FillGrid(dataGridView, checkBoxIPv4.Checked, checkBoxIPv6.Checked, checkBoxEthernet.Checked, checkBoxTree.Checked);
-            try
-            {
-                labelFrameTimes.Text = data.DisplayedFramesStartEndTimes;
-            }
-            catch (ArgumentOutOfRangeException)
-            {
-                // No frame was counted, so there are no frame times to show.
-                labelFrameTimes.Text = "Frame times: none";
-            }
+            labelFrameTimes.Text = data.DisplayedFramesStartEndTimes;
         }
 
         private void ShowError(string message)

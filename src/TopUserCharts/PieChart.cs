@@ -90,7 +90,7 @@ namespace TopUserCharts
             innerArea.Position.Height = 56F;
             innerArea.Position.Width = 56F;
             innerArea.Position.X = 22F;
-            innerArea.Position.Y = 18F;
+            innerArea.Position.Y = 22F;
             this.MyChart.ChartAreas.Add(outerArea);
             this.MyChart.ChartAreas.Add(innerArea);
             this.MyChart.Dock = DockStyle.Fill;

@@ -208,6 +208,7 @@ namespace NMTopUsers.Tests
             using (TopUsers form = Open(Capture("ethernet.pcap"), "ipv4.SourceAddress == 203.0.113.9"))
             {
                 Assert.Equal(new[] { "Summary" }, Addresses(form));
+                Assert.Equal("Frame times: none", Find<Label>(form, "labelFrameTimes").Text);
             }
         }
 
