@@ -704,7 +704,7 @@ namespace NMTopUsers
             { endingFrameTime = frameTimeStamp; }  
 
             // Unidirectional
-            if ((int)this.mode == (int)TopUsers.OperationMode.Cumulative)
+            if (this.mode == TopUsers.OperationMode.Cumulative)
             {
                 // In cumulative mode, each address gets one entry keyed on its own address, so a
                 // frame counts as sent for the source entry and as received for the destination
@@ -838,7 +838,7 @@ namespace NMTopUsers
             { endingFrameTime = frameTimeStamp; }  
 
             // Unidirectional
-            if ((int)this.mode == (int)TopUsers.OperationMode.Cumulative)
+            if (this.mode == TopUsers.OperationMode.Cumulative)
             {
                 // First, check to see if the hardware address is already in the data store
                 machine = machines.Find(m => m.MatchFromAddress(ethernetFromAddress));
