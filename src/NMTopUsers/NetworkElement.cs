@@ -119,7 +119,7 @@ namespace NMCaptureData
             SubNetworkElements.Add(new NetworkElement(address, direction, frameLength, frameTimeStamp));
         }
 
-        public NetworkElement FindNetworElementByIPPair(Address from, Address to)
+        public NetworkElement FindNetworkElementByIPPair(Address from, Address to)
         {
             return SubNetworkElements.Find(e => e.MatchFromAddress(from) && e.MatchToAddress(to));
         }

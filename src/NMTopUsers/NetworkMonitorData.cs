@@ -910,7 +910,7 @@ namespace NMTopUsers
                 machine = machines.Find(m => m.MatchFromAddress(ethernetFromAddress) && m.MatchToAddress(ethernetToAddress));
                 if (machine != null)
                 {
-                    subaddr = machine.FindNetworElementByIPPair(from, to);
+                    subaddr = machine.FindNetworkElementByIPPair(from, to);
                     if (subaddr == null)
                     {
                         // Create an Address key, update the count of IP addresses, and store
@@ -937,7 +937,7 @@ namespace NMTopUsers
                     machine = machines.Find(m => m.MatchFromAddress(ethernetToAddress) && m.MatchToAddress(ethernetFromAddress));
                     if (machine != null)
                     {
-                        subaddr = machine.FindNetworElementByIPPair(to, from);
+                        subaddr = machine.FindNetworkElementByIPPair(to, from);
                         if (subaddr == null)
                         {
                             // Create an Address key, update the count of IP addresses, and store
