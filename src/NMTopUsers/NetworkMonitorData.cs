@@ -163,10 +163,8 @@ namespace NMTopUsers
                 }
                 DateTime startTime = FrameTimeToDateTimeConverter(startingFrameTime);
                 DateTime endTime = FrameTimeToDateTimeConverter(endingFrameTime);
-                string s = String.Format("Frame times: {0} to {1}",
+                return String.Format("Frame times: {0} to {1}",
                     startTime.ToString("G"), endTime.ToString("G"));
-
-                return s; 
             }
         }
 
@@ -188,8 +186,7 @@ namespace NMTopUsers
         private DateTime FrameTimeToDateTimeConverter(UInt64 frameTimestamp)
         {
             // Frame timestamps are FILETIME values in 100-nanosecond ticks.
-            DateTime dt = DateTime.FromFileTimeUtc((long)frameTimestamp);
-            return dt;
+            return DateTime.FromFileTimeUtc((long)frameTimestamp);
         }
 
 
@@ -502,8 +499,7 @@ namespace NMTopUsers
             hr = NetmonAPI.NmOpenCaptureFile(this.captureFileName, out this.captureFileHandle);
             if (hr != 0)
             {
-                string one = String.Format(CultureInfo.CurrentCulture, "Error loading file {0}", this.captureFileName);
-                throw new ParsingException(one);
+                throw new ParsingException(String.Format(CultureInfo.CurrentCulture, "Error loading file {0}", this.captureFileName));
             }
 
             if (statusLabel != null)
