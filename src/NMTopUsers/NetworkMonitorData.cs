@@ -764,20 +764,20 @@ namespace NMTopUsers
             else
             {
                 // Second, check to see if the hardware address pair is already in the data store
-                NetworkElement _machine = machines.Find(m => m.MatchFromAddress(from) && m.MatchToAddress(to));
-                if (_machine != null)
+                machine = machines.Find(m => m.MatchFromAddress(from) && m.MatchToAddress(to));
+                if (machine != null)
                 {
                     // Update data forward
-                    _machine.AddFrame(Direction.Forward, frameLength, frameTimeStamp);
+                    machine.AddFrame(Direction.Forward, frameLength, frameTimeStamp);
                 }// else if the address is not found transposed, increment and store
-                else if ((_machine = machines.Find(m => m.MatchFromAddress(to) && m.MatchToAddress(from))) != null)
+                else if ((machine = machines.Find(m => m.MatchFromAddress(to) && m.MatchToAddress(from))) != null)
                 {
                     // Update data in reverse direction
-                    _machine.AddFrame(Direction.Reverse, frameLength, frameTimeStamp);
+                    machine.AddFrame(Direction.Reverse, frameLength, frameTimeStamp);
                 }// else, create and store a new IP to IP address pair entry
                 else
                 {
-                    _machine = new NetworkElement(from, to, Direction.Forward, frameLength, frameTimeStamp);
+                    machine = new NetworkElement(from, to, Direction.Forward, frameLength, frameTimeStamp);
 
                     // Increment counters...
                     if (from is MachineAddress)
@@ -793,7 +793,7 @@ namespace NMTopUsers
                         addrIPv6Count++;
                     }
                     // Save the data
-                    machines.Add(_machine);
+                    machines.Add(machine);
                 }
             }
             return;
