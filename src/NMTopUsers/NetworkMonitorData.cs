@@ -741,7 +741,7 @@ namespace NMTopUsers
 
 
                     // Up the address counter.
-                    if (from is MachineAddress)
+                    if (to is MachineAddress)
                     {
                         ethernetCount++;
                     }
