@@ -400,45 +400,45 @@ namespace NMTopUsers
 
                 // In both modes, calculate the percentages for displayed rows.
                 {
-                    double modPer;
+                    double percentage;
                     Int32 i;
                     for (i = 0; i < grid.Rows.Count; i++)
                     {
                         // Cell 2 must hold a boxed uint; any other type there makes the unboxing
                         // cast throw.
-                        modPer = (uint)grid.Rows[i].Cells[2].Value;
+                        percentage = (uint)grid.Rows[i].Cells[2].Value;
                         // A zero total gives 0% instead of dividing by zero; the unsigned
                         // comparison with <= only matches zero.
                         if (totalOctets <= 0)
                         {
-                            modPer = 0.0;
+                            percentage = 0.0;
                         }
                         else
                         {
                             // Example: a row with 250 bytes out of 1000 total gets 25.0 in cell 3.
-                            modPer = (100.0 * modPer) / totalOctets;
+                            percentage = (100.0 * percentage) / totalOctets;
                         }
-                        grid.Rows[i].Cells[3].Value = modPer;
+                        grid.Rows[i].Cells[3].Value = percentage;
 
                         if (totalSentBytes <= 0)
                         {
-                            modPer = 0.0;
+                            percentage = 0.0;
                         }
                         else
                         {
-                            modPer = (100.0 * (uint)grid.Rows[i].Cells[5].Value) / totalSentBytes;
+                            percentage = (100.0 * (uint)grid.Rows[i].Cells[5].Value) / totalSentBytes;
                         }
-                        grid.Rows[i].Cells[6].Value = modPer;
+                        grid.Rows[i].Cells[6].Value = percentage;
 
                         if (totalRecvBytes <= 0)
                         {
-                            modPer = 0.0;
+                            percentage = 0.0;
                         }
                         else
                         {
-                            modPer = (100.0 * (uint)grid.Rows[i].Cells[9].Value) / totalRecvBytes;
+                            percentage = (100.0 * (uint)grid.Rows[i].Cells[9].Value) / totalRecvBytes;
                         }
-                        grid.Rows[i].Cells[10].Value = modPer;
+                        grid.Rows[i].Cells[10].Value = percentage;
                     }
 
                     // The summary row is added after the percentage loop, so it is left out of the
