@@ -240,16 +240,16 @@ namespace NMTopUsers
 
                         if (machine.SubNetworkElements.Count > 0)
                         {
-                            foreach (NetworkElement d in machine.SubNetworkElements)
+                            foreach (NetworkElement addrPair in machine.SubNetworkElements)
                             {
-                                if (d.IsIPv4Address() && showIPv4 || d.IsIPv6Address() && showIPv6)
+                                if (addrPair.IsIPv4Address() && showIPv4 || addrPair.IsIPv6Address() && showIPv6)
                                 {
-                                    addrSliceSizes[iAddrCnt] = d.TotalBytes;
-                                    addrSliceNames[iAddrCnt] = d.DisplayAddress(mode);
+                                    addrSliceSizes[iAddrCnt] = addrPair.TotalBytes;
+                                    addrSliceNames[iAddrCnt] = addrPair.DisplayAddress(mode);
                                     iAddrCnt++;
 
                                     // Reduce the count of remaining bytes due to be unspecfied above
-                                    remainingBytes -= d.TotalBytes;
+                                    remainingBytes -= addrPair.TotalBytes;
                                 }
                             }
                         }
@@ -282,12 +282,12 @@ namespace NMTopUsers
                     slices[j] = machine.DisplayAddress(mode);
                     j++;
                 }
-                foreach (NetworkElement d in machine.SubNetworkElements)
+                foreach (NetworkElement addrPair in machine.SubNetworkElements)
                 {
-                    if (d.IsIPv4Address() && showIPv4 || d.IsIPv6Address() && showIPv6)
+                    if (addrPair.IsIPv4Address() && showIPv4 || addrPair.IsIPv6Address() && showIPv6)
                     {
-                        sizes[j] = d.TotalBytes;
-                        slices[j] = d.DisplayAddress(mode);
+                        sizes[j] = addrPair.TotalBytes;
+                        slices[j] = addrPair.DisplayAddress(mode);
                         j++;
                     }
                 }
