@@ -30,7 +30,7 @@ namespace NMCaptureData
             {
                 return 0.0;
             }
-            return bytes * 8.0 * TicksPerSecond / elapsed;
+            return bytes * NetworkMonitorData.BitsPerByte * TicksPerSecond / elapsed;
         }
     }
 

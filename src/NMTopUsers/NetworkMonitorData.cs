@@ -17,7 +17,7 @@ namespace NMTopUsers
 {
     internal class NetworkMonitorData : IDisposable
     {
-        private const UInt32 BitsPerByte = 8;
+        internal const UInt32 BitsPerByte = 8;
 
         /// <summary>
         /// The delegate is held in a static field so the garbage collector cannot collect it while
